@@ -60,7 +60,7 @@ namespace NetVRServerLib
             try
             {
                 RegistryKey mykey = Registry.LocalMachine.OpenSubKey("Software\\Pritatro\\NetVR\\");
-                m_strPortName = (string)mykey.GetValue("PortSelected");
+                m_strPortName = (string)mykey.GetValue("PortSelected", "USB");
             }
             catch (Exception ex)
             {
