@@ -75,6 +75,12 @@ namespace NetVRServerLib
             m_objEventArgs = new RadioEventArgs();
         }
 
+        // No lease: the published server stays for every remote call while NetVR runs
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
         public bool RadioOpenTest(string strPort)
         {
             bool bReturn = false;

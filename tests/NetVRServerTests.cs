@@ -18,7 +18,7 @@ namespace NetVRServerLib.Tests
         private static readonly byte[] m_btArrTwoItems = { 1, 0, 2, 0, 1, 0, 2, 0, 0xAA, 0xBB, 1, 0, 2, 0, 2, 0, 1, 0, 0xCC };
 
         // Calls NetOpen and answers its Yes/No MessageBox as the local user would
-        public static int Open(NetVRServer server, DialogResult answer)
+        public static int Open(INetVRLib.INetVR server, DialogResult answer)
         {
             EventHandler answerBox = (objSender, e) =>
             {
