@@ -14,7 +14,7 @@ namespace NetVRServerLib.Tests
 {
     public class NetVRServerTests
     {
-        // ISH list of two items of partition 1, type 2: id, length (UInt16 little-endian), then the bytes
+        // Two items of partition 1, type 2: partition, type, id, length (UInt16 little-endian), then the bytes
         private static readonly byte[] m_btArrTwoItems = { 1, 0, 2, 0, 1, 0, 2, 0, 0xAA, 0xBB, 1, 0, 2, 0, 2, 0, 1, 0, 0xCC };
 
         // Calls NetOpen and answers its Yes/No MessageBox as the local user would
