@@ -86,8 +86,6 @@ namespace NetVRServerLib
             bool bReturn = false;
             RcmpBundler bundler = new RcmpBundlerClass();
 
-            m_netBundler = bundler;
-
             // Open the PP or usb channel
             int iPortOrUsb = 9;
             if (strPort == "USB")
@@ -96,7 +94,7 @@ namespace NetVRServerLib
                 iPortOrUsb = 9;  // Bundler defined value of F_PLATWND_PORT_SELECTION_RIBBON_COMST
             try
             {
-                m_netBundler.Open(iPortOrUsb, ref strPort, 0);
+                bundler.Open(iPortOrUsb, ref strPort, 0);
                 bReturn = true;
             }
             catch (Exception ex)
@@ -108,7 +106,7 @@ namespace NetVRServerLib
             // Close the port
             try
             {
-                m_netBundler.Close(ref m_strPortName);
+                bundler.Close(ref m_strPortName);
             }
             catch (Exception ex)
             {

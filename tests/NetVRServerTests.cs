@@ -83,6 +83,17 @@ namespace NetVRServerLib.Tests
         }
 
         [Fact]
+        public void RadioOpenTest_DuringNetOpenSession_LeavesTheSessionOpen()
+        {
+            NetVRServer server = new NetVRServer();
+            Assert.Equal(0, Open(server, DialogResult.Yes));
+            Assert.True(server.RadioOpenTest("USB"));
+            string strModel = null;
+            Assert.True(server.NetReadWriteRadioModelNumber(ref strModel, true));
+            Assert.True(server.NetClose());
+        }
+
+        [Fact]
         public void NetOpen_AnsweredNo_Returns1AndOpensNothing()
         {
             NetVRServer server = new NetVRServer();
