@@ -120,7 +120,7 @@ namespace NetVRServerLib
             int iRetVal = -1;
 
             // Ask the user to authorize the request
-            string strMessage = "Remote PC:" + (string)strRemotePC + " is trying to access your radio, Do you want to allow?";
+            string strMessage = "Remote PC:" + strRemotePC + " is trying to access your radio, Do you want to allow?";
             System.Windows.Forms.DialogResult dr = System.Windows.Forms.MessageBox.Show(strMessage,
                                                         "Connection Authorization",
                                                         System.Windows.Forms.MessageBoxButtons.YesNo);
@@ -222,7 +222,7 @@ namespace NetVRServerLib
                     VirtualRadioClass VRadio = new VirtualRadioClass();
                     IVirtualRadio v = VRadio;
 
-                    v.SetBundlerPointer((RcmpBundler)(object)m_netBundler);   //to avoid APM Lock Issue.
+                    v.SetBundlerPointer((RcmpBundler)m_netBundler);   //to avoid APM Lock Issue.
                     v.NetWriteCodeplug(uSupportedCgVersion, btArrCodePlugData);
                     bRetVal = true;
                     System.Console.WriteLine("NetWriteCodePlug Succeeded!");
@@ -249,7 +249,7 @@ namespace NetVRServerLib
                     VirtualRadioClass VRadio = new VirtualRadioClass();
                     IVirtualRadio v = VRadio;
 
-                    v.SetBundlerPointer((RcmpBundler)(object)m_netBundler);   //to avoid APM Lock Issue.
+                    v.SetBundlerPointer((RcmpBundler)m_netBundler);   //to avoid APM Lock Issue.
                     v.WriteToRadio(btArrCodePlugData);
                     bRetVal = true;
                     FireNewRadioEvent(m_objEventArgs);
