@@ -134,8 +134,7 @@ namespace NetVRServerLib
             m_objEventArgs.iCurRadState = (int)RadioEventArgs.eRadioStates.Opening;
             FireNewRadioEvent(m_objEventArgs);
 
-            RcmpBundler bundler = new RcmpBundlerClass();
-            m_netBundler = bundler;
+            m_netBundler = new RcmpBundlerClass();
 
             // Open the PP or usb channel
             int iPortOrUsb = 9;
@@ -219,11 +218,10 @@ namespace NetVRServerLib
             {
                 try
                 {
-                    VirtualRadioClass VRadio = new VirtualRadioClass();
-                    IVirtualRadio v = VRadio;
+                    IVirtualRadio virtualRadio = new VirtualRadioClass();
 
-                    v.SetBundlerPointer((RcmpBundler)m_netBundler);   //to avoid APM Lock Issue.
-                    v.NetWriteCodeplug(uSupportedCgVersion, btArrCodePlugData);
+                    virtualRadio.SetBundlerPointer((RcmpBundler)m_netBundler);   //to avoid APM Lock Issue.
+                    virtualRadio.NetWriteCodeplug(uSupportedCgVersion, btArrCodePlugData);
                     bRetVal = true;
                     System.Console.WriteLine("NetWriteCodePlug Succeeded!");
                 }
@@ -246,11 +244,10 @@ namespace NetVRServerLib
             {
                 try
                 {
-                    VirtualRadioClass VRadio = new VirtualRadioClass();
-                    IVirtualRadio v = VRadio;
+                    IVirtualRadio virtualRadio = new VirtualRadioClass();
 
-                    v.SetBundlerPointer((RcmpBundler)m_netBundler);   //to avoid APM Lock Issue.
-                    v.WriteToRadio(btArrCodePlugData);
+                    virtualRadio.SetBundlerPointer((RcmpBundler)m_netBundler);   //to avoid APM Lock Issue.
+                    virtualRadio.WriteToRadio(btArrCodePlugData);
                     bRetVal = true;
                     FireNewRadioEvent(m_objEventArgs);
                     System.Console.WriteLine("NetWriteToRadio Succeeded!");
