@@ -166,7 +166,7 @@ namespace NetVRServerLib
             m_objEventArgs.iCurRadState = (int)RadioEventArgs.eRadioStates.Reading;
             FireNewRadioEvent(m_objEventArgs);
             bool bRetVal = false;
-            Array dataRead = default(Array);
+            Array dataRead = null;
 
             if (m_bOpen == true)
             {
@@ -265,8 +265,8 @@ namespace NetVRServerLib
             bool bRetVal = false;
             btArrData = new byte[0];
             btArrParam2Data = new byte[0];
-			Array param1 = default(Array);
-			Array param2 = default(Array);
+			Array param1 = null;
+			Array param2 = null;
 
             if (m_bOpen == true)
             {
@@ -495,7 +495,7 @@ namespace NetVRServerLib
         {
             bool bRetVal = false;
             iErrorInfo = 0;
-            Array output = default(Array);
+            Array output = null;
 
             if (m_bOpen == true)
             {
